@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Downloader;
+using Newtonsoft.Json;
 using Serilog;
 
 namespace MatInstaller;
@@ -54,6 +55,12 @@ public class FileInfo
         EnsureInsideDir(Path.Join(installDir, Config.DownloadTempDir), UncompressPath, RawName);
         EnsureInsideDir(installDir, InstallPath, RawName);
         _gameFileInstaller = gameFileInstaller; // 保存下下载安装器引用
+    }
+
+    // 从保存的状态读取时使用,属性由 Json 直接赋值
+    [JsonConstructor]
+    private FileInfo()
+    {
     }
 
     // 校验文件路径位于目标文件夹内

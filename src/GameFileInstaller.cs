@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Downloader;

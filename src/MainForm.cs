@@ -412,7 +412,7 @@ public partial class MainForm : Form
         
                 using (var client = new HttpClient())
                 using (var response = (await client.GetAsync(downloadUrl)).EnsureSuccessStatusCode())
-                await using (var fs = new FileStream(Path.Join(_installDir, "MATRepair.exe"), FileMode.Create))
+                using (var fs = new FileStream(Path.Join(_installDir, "MATRepair.exe"), FileMode.Create))
                 {
                     await response.Content.CopyToAsync(fs);
 
