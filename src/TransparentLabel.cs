@@ -6,12 +6,6 @@ namespace MatInstaller;
 /// </summary>
 public class TransparentLabel : Label
 {
-    public TransparentLabel()
-    {
-        SetStyle(ControlStyles.SupportsTransparentBackColor | ControlStyles.OptimizedDoubleBuffer, true);
-        BackColor = Color.Transparent;
-    }
-
     protected override void OnPaint(PaintEventArgs e)
     {
         // ContentAlignment: bits 0x111 left, 0x222 centre, 0x444 right; rows top, middle (0x10-0x40), bottom (0x100-0x400)
