@@ -11,8 +11,6 @@ public class ThreeStateButton : Control
     private const int PressedFrame = 2;
 
     private int _frame = NormalFrame;
-    private Image? _buttonImage;
-    private Color _textColor = Color.Black;
 
     public ThreeStateButton()
     {
@@ -20,25 +18,9 @@ public class ThreeStateButton : Control
                  ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
     }
 
-    public Image? ButtonImage
-    {
-        get => _buttonImage;
-        set
-        {
-            _buttonImage = value;
-            Invalidate();
-        }
-    }
+    public Image? ButtonImage { get; set; }
 
-    public Color TextColor
-    {
-        get => _textColor;
-        set
-        {
-            _textColor = value;
-            Invalidate();
-        }
-    }
+    public Color TextColor { get; set; } = Color.Black;
 
     private void SetFrame(int frame)
     {
@@ -87,17 +69,17 @@ public class ThreeStateButton : Control
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        if (_buttonImage != null)
+        if (ButtonImage != null)
         {
             var frame = Enabled ? _frame : NormalFrame;
-            var frameWidth = _buttonImage.Width / 3;
-            e.Graphics.DrawImage(_buttonImage, ClientRectangle,
-                new Rectangle(frame * frameWidth, 0, frameWidth, _buttonImage.Height), GraphicsUnit.Pixel);
+            var frameWidth = ButtonImage.Width / 3;
+            e.Graphics.DrawImage(ButtonImage, ClientRectangle,
+                new Rectangle(frame * frameWidth, 0, frameWidth, ButtonImage.Height), GraphicsUnit.Pixel);
         }
 
         if (!string.IsNullOrEmpty(Text))
         {
-            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, _textColor,
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, TextColor,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
 
