@@ -140,6 +140,22 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
+    public async Task BuildWithoutAnEmbeddedPlatformIni_RemovesAStaleOneFromUserData()
+    {
+        var platformIni = Path.Combine(InstallDir, "UserData", "platform.ini");
+        Directory.CreateDirectory(Path.GetDirectoryName(platformIni)!);
+        File.WriteAllText(platformIni, "[channel]");
+        Directory.CreateDirectory(PendingDir);
+        File.WriteAllText(StatePath, "[]");
+
+        var installer = new GameFileInstaller();
+        await installer.Initializer(InstallDir);
+        await installer.StartInstall();
+
+        Assert.False(File.Exists(platformIni));
+    }
+
+    [Fact]
     public async Task SavedStateLargerThanTheFreeSpace_ThrowsNotEnoughFreeSpace()
     {
         const long size = 1L << 50;
