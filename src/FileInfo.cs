@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Downloader;
 using Newtonsoft.Json;
@@ -191,6 +192,15 @@ public class FileInfo
         if (File.Exists(UncompressPath)) File.Delete(UncompressPath); // 如果目标文件已存在,先删除
 
         await ZlibUncompressor.Uncompress(DownloadPath!, UncompressPath!);
+
+        // 校验解压后文件的md5 (附加文件没有md5),不一致时按解压失败处理
+        if (!string.IsNullOrEmpty(Md5))
+        {
+            using var md5 = MD5.Create();
+            using var stream = File.OpenRead(UncompressPath!);
+            var hash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
+            if (!hash.Equals(Md5, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Md5 mismatch " + RawName + " " + hash);
+        }
 
         Log.Verbose("Uncompress complete {file}", UncompressPath);
     }

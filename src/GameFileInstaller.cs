@@ -89,8 +89,8 @@ public class GameFileInstaller
         _progressLoggerTimer = new Timer(OneSecondsTime, this, -1, -1);
 
         // One DownloadService per worker, at most 10, leaving one processor free. On a single-core
-        // machine this is 0, which leaves the array empty.
-        var maxDownThreadCount = Math.Min(10, Environment.ProcessorCount - 1);
+        // machine there is still one.
+        var maxDownThreadCount = Math.Max(1, Math.Min(10, Environment.ProcessorCount - 1));
         Log.Information("Max down thread count {Count}", maxDownThreadCount);
 
         _downloader = new DownloadService[maxDownThreadCount];
@@ -365,13 +365,12 @@ public class GameFileInstaller
         using var client = new HttpClient(new HttpClientHandler());
 
         client.DefaultRequestHeaders.Referrer = new Uri("https://www.publisher.example");
-        // A failed status only logs and returns. The file list then stays empty, and later steps
-        // see zero files.
+        // A failed status ends the initialization, as a failed request does.
         var getMessage = await client.GetAsync(Config.GetRepairEntryXmlUrl());
         if (getMessage.IsSuccessStatusCode == false)
         {
             Log.Error("Failed to get repair entry. {StatusCode}", getMessage.StatusCode);
-            return;
+            throw new HttpRequestException("Failed to get repair entry. " + getMessage.StatusCode);
         }
 
         var xmlContent = await getMessage.Content.ReadAsStringAsync();
@@ -401,7 +400,8 @@ public class GameFileInstaller
         var downloaderTasks = new Task[_downloader.Length];
         var fileIndex = 0;
         // Each free worker slot takes the next file that is not yet installed. WhenAny waits for a
-        // slot to finish before the next round hands out more files.
+        // slot to finish before the next round hands out more files; with no slot busy (every
+        // remaining file is installed) there is nothing to wait for.
         while (!CancellationTokenSource.IsCancellationRequested && fileIndex < _fileInfos.Count)
         {
             for (var i = 0; i < _downloader.Length; i++)
@@ -434,7 +434,7 @@ public class GameFileInstaller
                 fileIndex++;
             }
 
-            _ = await Task.WhenAny(downloaderTasks.OfType<Task>());
+            _ = await Task.WhenAny(downloaderTasks.OfType<Task>().DefaultIfEmpty(Task.CompletedTask));
         }
 
         // Lets running downloads finish or observe the cancel before the timer stops and the
@@ -580,7 +580,7 @@ public class GameFileInstaller
 
         // Sorted by compressed size, largest first, then interleaved so that large and small files
         // alternate. For example, with sizes 5,4,3,2,1, mid=3, left=[5,4,3] and right=[1,2], which
-        // gives 1,2,5,4,3.
+        // gives 1,5,2,4,3.
         fileInfos.Sort((x, y) => -x.CompressSize.CompareTo(y.CompressSize));
         var mid = (int)(fileInfos.Count / 2.0) + 1;
 

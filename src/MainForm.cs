@@ -99,7 +99,7 @@ public partial class MainForm : Form
         {
             var availableDrive          = dives.Where(d => !d.Name.StartsWith("C")).ToList()
                 .FirstOrDefault(d => d.AvailableFreeSpace > 30L * 1024 * 1024 * 1024);
-            _installDir                 = Path.Combine(availableDrive?.Name ?? "C:", "MATOnline");
+            _installDir                 = Path.Combine(availableDrive?.Name ?? @"C:\", "MATOnline");
             tlbInstallDir.Text          = _installDir;
         }
     }
@@ -627,7 +627,7 @@ public partial class MainForm : Form
         tlbInstallProgress.Text = _gameFileInstaller.ProgressPercentageStr;
         tlbInstallSpeed.Text    = _gameFileInstaller.AverageBytesPerSecondSpeedStr;
         tlbInstallState.Text    = _gameFileInstaller.ProgressStr;
-        var rgn = new Region();
+        using var rgn = new Region();
         rgn.Union(tlbInstallProgress.Bounds);
         rgn.Union(tlbInstallSpeed.Bounds);
         rgn.Union(tlbInstallState.Bounds);
@@ -662,7 +662,7 @@ public partial class MainForm : Form
     private void ForceClose()
     {
         _forceClose = true;
-        Close();
+        TryInvoke(Close);
     }
 
     private void OnMainFormClosing(object sender, FormClosingEventArgs e)

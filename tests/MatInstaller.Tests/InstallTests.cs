@@ -1,5 +1,8 @@
+using System.Net;
+using System.Net.Http;
 using Cdn;
 using MatInstaller;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -92,6 +95,35 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
+    public async Task FileThatDoesNotMatchItsListedMd5_EndsInFailedFiles_AndIsNotInstalled()
+    {
+        StartCdn();
+        await new GameFileInstaller().Initializer(InstallDir);
+        var state = JArray.Parse(File.ReadAllText(StatePath));
+        state.Single(f => (string?)f["rawName"] == "data/version.txt")["md5"] = "0123456789abcdef0123456789abcdef";
+        File.WriteAllText(StatePath, state.ToString());
+
+        var installer = new GameFileInstaller();
+        await installer.Initializer(InstallDir);
+        await installer.StartInstall();
+
+        Assert.Equal(["data/version.txt"], installer.GetFailedFiles());
+        Assert.False(File.Exists(Path.Combine(InstallDir, "data/version.txt")));
+        AssertInstalled("data/maps/level1.txt");
+    }
+
+    [Fact]
+    public async Task FileListAnsweredWithAFailureStatus_FailsTheInitializer()
+    {
+        using var cdn = new HttpListener();
+        cdn.Prefixes.Add("http://*:80/");
+        cdn.Start();
+        _ = cdn.GetContextAsync().ContinueWith(t => { t.Result.Response.StatusCode = 503; t.Result.Response.Close(); });
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => new GameFileInstaller().Initializer(InstallDir));
+    }
+
+    [Fact]
     public async Task Pause_HoldsTheDownloadUntilResume()
     {
         StartCdn();
@@ -153,6 +185,20 @@ public sealed class InstallTests : IDisposable
         await installer.StartInstall();
 
         Assert.False(File.Exists(platformIni));
+    }
+
+    [Fact]
+    public async Task ContinueWhereEveryFileIsAlreadyInstalled_FinishesAndCleansUp()
+    {
+        Directory.CreateDirectory(PendingDir);
+        File.WriteAllText(StatePath, "[{\"rawName\":\"MatOnline.exe\",\"isInstalled\":true,\"package\":{}}]");
+
+        var installer = new GameFileInstaller();
+        await installer.Initializer(InstallDir);
+        await installer.StartInstall();
+
+        Assert.False(Directory.Exists(PendingDir));
+        Assert.False(File.Exists(MarkerPath));
     }
 
     [Fact]
