@@ -172,24 +172,12 @@ public sealed class InstallTests : IDisposable
     }
 
     [Fact]
-    public async Task BuildWithoutAnEmbeddedPlatformIni_RemovesAStaleOneFromUserData()
+    public async Task ContinueWhereEveryFileIsAlreadyInstalled_FinishesCleansUp_AndRemovesAStalePlatformIni()
     {
+        // The test build embeds no platform.ini, so a stale one in UserData is removed.
         var platformIni = Path.Combine(InstallDir, "UserData", "platform.ini");
         Directory.CreateDirectory(Path.GetDirectoryName(platformIni)!);
         File.WriteAllText(platformIni, "[channel]");
-        Directory.CreateDirectory(PendingDir);
-        File.WriteAllText(StatePath, "[]");
-
-        var installer = new GameFileInstaller();
-        await installer.Initializer(InstallDir);
-        await installer.StartInstall();
-
-        Assert.False(File.Exists(platformIni));
-    }
-
-    [Fact]
-    public async Task ContinueWhereEveryFileIsAlreadyInstalled_FinishesAndCleansUp()
-    {
         Directory.CreateDirectory(PendingDir);
         File.WriteAllText(StatePath, "[{\"rawName\":\"MatOnline.exe\",\"isInstalled\":true,\"package\":{}}]");
 
@@ -197,6 +185,7 @@ public sealed class InstallTests : IDisposable
         await installer.Initializer(InstallDir);
         await installer.StartInstall();
 
+        Assert.False(File.Exists(platformIni));
         Assert.False(Directory.Exists(PendingDir));
         Assert.False(File.Exists(MarkerPath));
     }
