@@ -87,9 +87,9 @@ public class FileInfo
         };
     }
 
-    private async Task RetryStartInstall(DownloadService downloader, int retryCont)
+    private async Task RetryStartInstall(DownloadService downloader, int retryCount)
     {
-        if (retryCont <= Config.MaxRetryCount)
+        if (retryCount <= Config.MaxRetryCount)
         {
             AnErrorEncountered = false;
             _gameFileInstaller!.OnRetryDownload(this);
@@ -101,17 +101,17 @@ public class FileInfo
                 FileName = Package.FileName
             };
 
-            await StartInstall(downloader, retryCont: retryCont + 1);
+            await StartInstall(downloader, retryCount: retryCount + 1);
         }
         else
         {
             AnErrorEncountered = true;
-            Log.Error("Max retry count {file} {retryCont}", RawName, retryCont);
+            Log.Error("Max retry count {file} {retryCount}", RawName, retryCount);
         }
     }
 
     // 开始下载文件
-    public async Task StartInstall(DownloadService downloader, int retryCont = 0)
+    public async Task StartInstall(DownloadService downloader, int retryCount = 0)
     {
         // 目标文件夹校验
         var directoryName = Path.GetDirectoryName(DownloadPath);
@@ -143,7 +143,7 @@ public class FileInfo
         if (!IsDownLoaded) // 下载失败,重新开始下载
         {
             Log.Warning("Download failed {file} {url}", RawName, Package!.Urls.FirstOrDefault());
-            await RetryStartInstall(downloader, retryCont);
+            await RetryStartInstall(downloader, retryCount);
             return;
         }
 
@@ -155,9 +155,9 @@ public class FileInfo
         catch (Exception e)
         {
             // 解压失败,重新开始下载
-            Log.Warning(e, "Uncompress failed {file} {retryCont}", RawName, retryCont);
+            Log.Warning(e, "Uncompress failed {file} {retryCount}", RawName, retryCount);
 
-            await RetryStartInstall(downloader, retryCont);
+            await RetryStartInstall(downloader, retryCount);
             return;
         }
 
@@ -171,7 +171,7 @@ public class FileInfo
             // 保存失败,重新开始下载
             Log.Error(e, "Install failed {file}", RawName);
 
-            await RetryStartInstall(downloader, retryCont);
+            await RetryStartInstall(downloader, retryCount);
             return;
         }
 

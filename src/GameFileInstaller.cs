@@ -86,22 +86,22 @@ public class GameFileInstaller
     {
         // The timer is created stopped (due time and period -1). StartInstall arms it to fire once
         // per second, and it is stopped again after all tasks end.
-        _progressLoggerTimer = new Timer(OneSecondsTime, this, -1, -1);
+        _progressLoggerTimer = new Timer(OnOneSecondTick, this, -1, -1);
 
         // One DownloadService per worker, at most 10, leaving one processor free. On a single-core
         // machine there is still one.
         var maxDownThreadCount = Math.Max(1, Math.Min(10, Environment.ProcessorCount - 1));
         Log.Information("Max down thread count {Count}", maxDownThreadCount);
 
-        _downloader = new DownloadService[maxDownThreadCount];
+        _downloaders = new DownloadService[maxDownThreadCount];
 
         for (var i = 0; i < maxDownThreadCount; i++)
         {
-            _downloader[i] = new DownloadService(Config.DownloadOpt);
-            _downloader[i].DownloadStarted += OnDownloadStarted;
-            _downloader[i].ChunkDownloadProgressChanged += OnChunkDownloadProgressChanged;
-            _downloader[i].DownloadProgressChanged += OnDownloadProgressChanged;
-            _downloader[i].DownloadFileCompleted += OnDownloadFileCompleted;
+            _downloaders[i] = new DownloadService(Config.DownloadOpt);
+            _downloaders[i].DownloadStarted += OnDownloadStarted;
+            _downloaders[i].ChunkDownloadProgressChanged += OnChunkDownloadProgressChanged;
+            _downloaders[i].DownloadProgressChanged += OnDownloadProgressChanged;
+            _downloaders[i].DownloadFileCompleted += OnDownloadFileCompleted;
         }
     }
 
@@ -109,7 +109,7 @@ public class GameFileInstaller
     /// Prepares a download package for every file, with up to 50 at once. Saving state is enabled
     /// only afterwards, so a state file never holds packages that have not been built yet.
     /// </summary>
-    private async Task StratCreateDownloadPackages()
+    private async Task StartCreateDownloadPackages()
     {
         var startTime = DateTime.Now;
         Log.Information("Start create packages");
@@ -206,7 +206,7 @@ public class GameFileInstaller
     /// Runs on a thread-pool thread each second. The installer arrives through the timer state
     /// because the method is static.
     /// </summary>
-    private static void OneSecondsTime(object? state)
+    private static void OnOneSecondTick(object? state)
     {
         if (state is not GameFileInstaller installer)
         {
@@ -225,22 +225,22 @@ public class GameFileInstaller
             return;
         }
 
-        foreach (var t in _downloader)
+        foreach (var downloader in _downloaders)
         {
-            var d = t.Package;
-            if (d.Status != DownloadStatus.Running || d.TotalFileSize == 0)
+            var package = downloader.Package;
+            if (package.Status != DownloadStatus.Running || package.TotalFileSize == 0)
             {
                 continue;
             }
 
             Log.Information(
                 "  {fileName} {rec}/{total} {trunk}/{trunks} {Progress:F2}%",
-                d.FileName.Replace(_installDir, string.Empty),
-                FormatSize(d.ReceivedBytesSize),
-                FormatSize(d.TotalFileSize),
-                d.Chunks?.Count(d => d.IsDownloadCompleted()) ?? 0,
-                d.Chunks?.Length ?? 0,
-                d.ReceivedBytesSize / (double)d.TotalFileSize * 100);
+                package.FileName.Replace(_installDir, string.Empty),
+                FormatSize(package.ReceivedBytesSize),
+                FormatSize(package.TotalFileSize),
+                package.Chunks?.Count(chunk => chunk.IsDownloadCompleted()) ?? 0,
+                package.Chunks?.Length ?? 0,
+                package.ReceivedBytesSize / (double)package.TotalFileSize * 100);
         }
     }
 
@@ -251,32 +251,32 @@ public class GameFileInstaller
     {
         // Environment.TickCount wraps around, but the subtraction is still a correct interval, so
         // this saves at most once every 5000 ms.
-        var sysTicketCountMillisecond = Environment.TickCount;
-        if (sysTicketCountMillisecond - _lastSaveStateTime < 5000)
+        var tickCount = Environment.TickCount;
+        if (tickCount - _lastSaveStateTime < 5000)
         {
             return;
         }
 
         SaveState();
-        _lastSaveStateTime = sysTicketCountMillisecond;
+        _lastSaveStateTime = tickCount;
     }
 
     private void CalculateSpeed()
     {
-        var sysTicketCountMillisecond = Environment.TickCount;
+        var tickCount = Environment.TickCount;
         // Milliseconds since the last checkpoint, with 1 added so the division below can never be
         // by zero.
-        var sysTickeCountSecond = sysTicketCountMillisecond - Interlocked.Exchange(
-            ref _lastSecondCheckpoint, sysTicketCountMillisecond) + 1;
+        var elapsedMilliseconds = tickCount - Interlocked.Exchange(
+            ref _lastSecondCheckpoint, tickCount) + 1;
 
         // Bytes counted since the last tick, scaled to one second. For example, 2,000,000 bytes
         // over 501 ms gives about 3,992,016 B/s.
         var bytesPerSecondSpeed = Interlocked.Exchange(ref _receivedBytesSizePerSecond, 0) * MillisecondsPerSecond /
-                                  sysTickeCountSecond;
+                                  elapsedMilliseconds;
 
         _ = Interlocked.Exchange(ref _averageBytesPerSecondSpeed, bytesPerSecondSpeed);
 
-        if (_downloader.Any(d => d.Package?.Status == DownloadStatus.Running))
+        if (_downloaders.Any(d => d.Package?.Status == DownloadStatus.Running))
         {
             Log.Information("Progress {Progress:F2}% {c}/{t} {Speed}/s", ProgressPercentage,
                 FormatSize(_receivedBytesSize), FormatSize(TotalCompressSize), FormatSize(bytesPerSecondSpeed));
@@ -318,17 +318,17 @@ public class GameFileInstaller
 
         // The check uses the uncompressed Size plus 5 GiB of headroom for temporary files. A free
         // space of 0 (an unknown drive) skips the check.
-        var totalCompressSize = _fileInfos.Sum(x => x.Size);
+        var totalSize = _fileInfos.Sum(x => x.Size);
         var freeSpace = GetInstallDiskFreeSpace();
         const long tempSizeRequest = (long)(5 * 1024L * 1024 * 1024);
 
-        if (freeSpace > 0 && freeSpace < totalCompressSize + tempSizeRequest)
+        if (freeSpace > 0 && freeSpace < totalSize + tempSizeRequest)
         {
             Log.Warning("Not enough free space {dir} {freeSpace} {totalCompressSize}",
                 _installDir, FormatSize(freeSpace), FormatSize(TotalCompressSize));
             throw new NotEnoughFreeSpaceException("Not enough free space",
                 FormatSize(freeSpace),
-                FormatSize(totalCompressSize + tempSizeRequest),
+                FormatSize(totalSize + tempSizeRequest),
                 FormatSize(tempSizeRequest));
         }
     }
@@ -366,23 +366,23 @@ public class GameFileInstaller
 
         client.DefaultRequestHeaders.Referrer = new Uri("https://www.publisher.example");
         // A failed status ends the initialization, as a failed request does.
-        var getMessage = await client.GetAsync(Config.GetRepairEntryXmlUrl());
-        if (getMessage.IsSuccessStatusCode == false)
+        var response = await client.GetAsync(Config.GetRepairEntryXmlUrl());
+        if (response.IsSuccessStatusCode == false)
         {
-            Log.Error("Failed to get repair entry. {StatusCode}", getMessage.StatusCode);
-            throw new HttpRequestException("Failed to get repair entry. " + getMessage.StatusCode);
+            Log.Error("Failed to get repair entry. {StatusCode}", response.StatusCode);
+            throw new HttpRequestException("Failed to get repair entry. " + response.StatusCode);
         }
 
-        var xmlContent = await getMessage.Content.ReadAsStringAsync();
+        var xmlContent = await response.Content.ReadAsStringAsync();
         _fileInfos = ParseFileList(xmlContent, _installDir);
 
         TotalCompressSize = _fileInfos.Sum(x => x.CompressSize);
         _receivedBytesSize = 0;
 
-        await StratCreateDownloadPackages();
+        await StartCreateDownloadPackages();
     }
 
-    private readonly DownloadService[] _downloader;
+    private readonly DownloadService[] _downloaders;
 
     public async Task StartInstall()
     {
@@ -397,14 +397,14 @@ public class GameFileInstaller
         _progressLoggerTimer.Change(0, MillisecondsPerSecond);
 
 
-        var downloaderTasks = new Task[_downloader.Length];
+        var downloaderTasks = new Task[_downloaders.Length];
         var fileIndex = 0;
         // Each free worker slot takes the next file that is not yet installed. WhenAny waits for a
         // slot to finish before the next round hands out more files; with no slot busy (every
         // remaining file is installed) there is nothing to wait for.
         while (!CancellationTokenSource.IsCancellationRequested && fileIndex < _fileInfos.Count)
         {
-            for (var i = 0; i < _downloader.Length; i++)
+            for (var i = 0; i < _downloaders.Length; i++)
             {
                 if (CancellationTokenSource.IsCancellationRequested)
                 {
@@ -429,7 +429,7 @@ public class GameFileInstaller
 
                 var currentFileInfo = _fileInfos[fileIndex];
 
-                var downloader = _downloader[i];
+                var downloader = _downloaders[i];
                 downloaderTasks[i] = Task.Run(async () => { await currentFileInfo.StartInstall(downloader); });
                 fileIndex++;
             }
@@ -614,18 +614,18 @@ public class GameFileInstaller
     /// <summary>
     /// Binary units, capped at GB. For example, 1536 gives "1.50 KB".
     /// </summary>
-    private static string FormatSize(double bytesPerSecond)
+    private static string FormatSize(double bytes)
     {
         string[] units = ["B", "KB", "MB", "GB"];
         var index = 0;
 
-        while (bytesPerSecond >= 1024 && index < units.Length - 1)
+        while (bytes >= 1024 && index < units.Length - 1)
         {
-            bytesPerSecond /= 1024;
+            bytes /= 1024;
             index++;
         }
 
-        return $"{bytesPerSecond:F2} {units[index]}";
+        return $"{bytes:F2} {units[index]}";
     }
 
     private void OnDownloadFileCompleted(object? sender, AsyncCompletedEventArgs e)
@@ -657,7 +657,7 @@ public class GameFileInstaller
 
     public void Pause()
     {
-        foreach (var d in _downloader)
+        foreach (var d in _downloaders)
         {
             d.Pause();
         }
@@ -667,7 +667,7 @@ public class GameFileInstaller
 
     public void Resume()
     {
-        foreach (var d in _downloader)
+        foreach (var d in _downloaders)
         {
             d.Resume();
         }
@@ -680,7 +680,7 @@ public class GameFileInstaller
         Pause();
         CancellationTokenSource.Cancel();
 
-        foreach (var d in _downloader)
+        foreach (var d in _downloaders)
         {
             d.CancelAsync();
         }

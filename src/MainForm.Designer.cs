@@ -188,7 +188,7 @@ partial class MainForm
         tlbInstallDir.TabIndex = 13;
         tlbInstallDir.Text = "Đường dẫn cài đặt";
         tlbInstallDir.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-        tlbInstallDir.Click += ObTlbInstallDirClick;
+        tlbInstallDir.Click += OnTlbInstallDirClick;
         // 
         // tlbInstallState
         // 

@@ -89,15 +89,15 @@ public partial class MainForm : Form
         if (_installDir != string.Empty)
             return;
         
-        var dives = DriveInfo.GetDrives().Where(d => d.IsReady).ToList();
-        if (dives.Count == 1)
+        var drives = DriveInfo.GetDrives().Where(d => d.IsReady).ToList();
+        if (drives.Count == 1)
         {
-            _installDir                 = Path.Combine(dives[0].Name, "MATOnline");
+            _installDir                 = Path.Combine(drives[0].Name, "MATOnline");
             tlbInstallDir.Text          = _installDir;
         }
         else
         {
-            var availableDrive          = dives.Where(d => !d.Name.StartsWith("C")).ToList()
+            var availableDrive          = drives.Where(d => !d.Name.StartsWith("C")).ToList()
                 .FirstOrDefault(d => d.AvailableFreeSpace > 30L * 1024 * 1024 * 1024);
             _installDir                 = Path.Combine(availableDrive?.Name ?? @"C:\", "MATOnline");
             tlbInstallDir.Text          = _installDir;
@@ -156,9 +156,9 @@ public partial class MainForm : Form
             _gameFileInstaller.Initializer(_installDir).Wait();
             SkyEye.PostClientStart(SkyEye.EndFetch);
         }
-        catch (AggregateException aggregateExecption)
+        catch (AggregateException aggregateException)
         {
-            var flat = aggregateExecption.Flatten();
+            var flat = aggregateException.Flatten();
 
             if (flat.InnerExceptions.Any(e => e is NotEnoughFreeSpaceException))
             {
@@ -171,11 +171,11 @@ public partial class MainForm : Form
             }
             else
             {
-                Log.Warning(aggregateExecption, "Initializer failed");
+                Log.Warning(aggregateException, "Initializer failed");
                 
                 MessageBox.Show("Không thể lấy danh sách tệp, vui lòng kiểm tra mạng rồi thử lại.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
-                SkyEye.PostClientStart(SkyEye.FetchFailGeneral, aggregateExecption);
+                SkyEye.PostClientStart(SkyEye.FetchFailGeneral, aggregateException);
                 ForceClose();
             }
             
@@ -602,7 +602,7 @@ public partial class MainForm : Form
         ShowInstallDirBrowserDialog();
     }
 
-    private void ObTlbInstallDirClick(object sender, EventArgs e)
+    private void OnTlbInstallDirClick(object sender, EventArgs e)
     {
         ShowInstallDirBrowserDialog();
     }
@@ -652,9 +652,9 @@ public partial class MainForm : Form
     {
         get
         {
-            const int cs_DoubleBuffer   = 0x02000000;
+            const int WS_EX_COMPOSITED   = 0x02000000;
             var cp                      = base.CreateParams;
-            cp.ExStyle                  |= cs_DoubleBuffer;  // Enable double buffering at form level
+            cp.ExStyle                  |= WS_EX_COMPOSITED;  // Enable double buffering at form level
             return cp;
         }
     }
