@@ -84,13 +84,13 @@ public class GameFileInstaller
 
     public GameFileInstaller()
     {
-        // The timer is created stopped (due time and period -1). StartInstall arms it to fire once
+        // The timer is created stopped (Timeout.Infinite). StartInstall arms it to fire once
         // per second, and it is stopped again after all tasks end.
-        _progressLoggerTimer = new Timer(OnOneSecondTick, this, -1, -1);
+        _progressLoggerTimer = new Timer(OnOneSecondTick, this, Timeout.Infinite, Timeout.Infinite);
 
         // One DownloadService per worker, at most 10, leaving one processor free. On a single-core
         // machine there is still one.
-        var maxDownThreadCount = Math.Max(1, Math.Min(10, Environment.ProcessorCount - 1));
+        var maxDownThreadCount = Math.Max(1, Math.Min(Config.DownloadServiceCount, Environment.ProcessorCount - 1));
         Log.Information("Max down thread count {Count}", maxDownThreadCount);
 
         _downloaders = new DownloadService[maxDownThreadCount];
@@ -135,13 +135,13 @@ public class GameFileInstaller
     /// </summary>
     private string GetSavedStatePath(string? installDir = null)
     {
-        var installerTempDir = Path.Join(installDir ?? _installDir, ".matipending");
+        var installerTempDir = Path.Join(installDir ?? _installDir, Config.DownloadTempDir);
         if (!Directory.Exists(installerTempDir))
         {
             Directory.CreateDirectory(installerTempDir);
         }
 
-        return Path.Join(installerTempDir, "MatInstallerState.json");
+        return Path.Join(installerTempDir, Config.SavedStateFileName);
     }
 
     private void SaveState()
@@ -320,16 +320,15 @@ public class GameFileInstaller
         // space of 0 (an unknown drive) skips the check.
         var totalSize = _fileInfos.Sum(x => x.Size);
         var freeSpace = GetInstallDiskFreeSpace();
-        const long tempSizeRequest = (long)(5 * 1024L * 1024 * 1024);
 
-        if (freeSpace > 0 && freeSpace < totalSize + tempSizeRequest)
+        if (freeSpace > 0 && freeSpace < totalSize + Config.DiskTempSizeRequest)
         {
             Log.Warning("Not enough free space {dir} {freeSpace} {totalCompressSize}",
                 _installDir, FormatSize(freeSpace), FormatSize(TotalCompressSize));
             throw new NotEnoughFreeSpaceException("Not enough free space",
                 FormatSize(freeSpace),
-                FormatSize(totalSize + tempSizeRequest),
-                FormatSize(tempSizeRequest));
+                FormatSize(totalSize + Config.DiskTempSizeRequest),
+                FormatSize(Config.DiskTempSizeRequest));
         }
     }
 
@@ -440,7 +439,7 @@ public class GameFileInstaller
         // Lets running downloads finish or observe the cancel before the timer stops and the
         // cleanup runs.
         await Task.WhenAll(downloaderTasks.OfType<Task>());
-        _progressLoggerTimer.Change(-1, -1);
+        _progressLoggerTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
         if (CancellationTokenSource.IsCancellationRequested)
         {
@@ -495,7 +494,7 @@ public class GameFileInstaller
 
     private void CleanInstallDir()
     {
-        var tmpDir = Path.Join(_installDir, ".matipending");
+        var tmpDir = Path.Join(_installDir, Config.DownloadTempDir);
 
         // The state file is removed first, so the leftover scan below reports only real download
         // remnants.
@@ -561,7 +560,7 @@ public class GameFileInstaller
         {
             // These extra entries are always added and overwrite any listed file with the same
             // name. Their size and hash are both zero.
-            var fileInfo = new FileInfo("MATRepair.exe", 0, 0, "", installDir, this);
+            var fileInfo = new FileInfo(Localization.GameRepairExe, 0, 0, "", installDir, this);
             dic[fileInfo.RawName.ToLower()] = fileInfo;
         }
 

@@ -54,7 +54,7 @@ public partial class MainForm : Form
     
     private void InitializeComponentInternal()
     {
-        Text                    = "Trình cài đặt Mật Lệnh";
+        Text                    = Localization.FormText;
         tlbInstallDir.Text      = string.Empty;
         tlbInstallState.Text    = string.Empty;
         tlbInstallProgress.Text = string.Empty;
@@ -70,12 +70,12 @@ public partial class MainForm : Form
 
     private void AutoSelectInstallDir()
     {
-        _installDir = RegHelper.ReadConfigKey("InstallDir");
+        _installDir = RegHelper.ReadConfigKey(Config.InstallDirKeyName);
         tlbInstallDir.Text = _installDir;
 
         if (Directory.Exists(_installDir) && Directory.EnumerateFileSystemEntries(_installDir).Any())
         {
-            var result = MessageBox.Show(Localization.ContinueUnfinishedInstallation(_installDir), "Thông báo", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            var result = MessageBox.Show(Localization.ContinueUnfinishedInstallation(_installDir), Localization.MsgBoxTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (result == DialogResult.Yes)
             {
                 StartOrPauseInstall();
@@ -83,7 +83,7 @@ public partial class MainForm : Form
             }
         }
 
-        RegHelper.SaveConfigKey("InstallDir", string.Empty);
+        RegHelper.SaveConfigKey(Config.InstallDirKeyName, string.Empty);
         _installDir = string.Empty;
         
         if (_installDir != string.Empty)
@@ -92,14 +92,14 @@ public partial class MainForm : Form
         var drives = DriveInfo.GetDrives().Where(d => d.IsReady).ToList();
         if (drives.Count == 1)
         {
-            _installDir                 = Path.Combine(drives[0].Name, "MATOnline");
+            _installDir                 = Path.Combine(drives[0].Name, Localization.DefaultInstallDirName);
             tlbInstallDir.Text          = _installDir;
         }
         else
         {
             var availableDrive          = drives.Where(d => !d.Name.StartsWith("C")).ToList()
-                .FirstOrDefault(d => d.AvailableFreeSpace > 30L * 1024 * 1024 * 1024);
-            _installDir                 = Path.Combine(availableDrive?.Name ?? @"C:\", "MATOnline");
+                .FirstOrDefault(d => d.AvailableFreeSpace > Config.AutoSelectDiskSizeLimit);
+            _installDir                 = Path.Combine(availableDrive?.Name ?? @"C:\", Localization.DefaultInstallDirName);
             tlbInstallDir.Text          = _installDir;
         }
     }
@@ -144,7 +144,7 @@ public partial class MainForm : Form
     {
         if (!_gameFileInstaller.IsAvailableDirectory(_installDir))
         {
-            MessageBox.Show("Vui lòng chọn lại một thư mục trống hoặc tạo thư mục mới để tiến hành cài đặt", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show(Localization.InstallDirNotEmpty, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             GoToState(InstallerState.Idle);
             return;
         }
@@ -164,7 +164,7 @@ public partial class MainForm : Form
             {
                 var last = flat.InnerExceptions.OfType<NotEnoughFreeSpaceException>().First();
                 
-                MessageBox.Show(Localization.NotEnoughFreeSpace(last), "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show(Localization.NotEnoughFreeSpace(last), Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 
                 SkyEye.PostClientStart(SkyEye.FetchFailNotEnoughFreeSpace, last);
                 GoToState(InstallerState.Idle);
@@ -173,7 +173,7 @@ public partial class MainForm : Form
             {
                 Log.Warning(aggregateException, "Initializer failed");
                 
-                MessageBox.Show("Không thể lấy danh sách tệp, vui lòng kiểm tra mạng rồi thử lại.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show(Localization.FetchFailed, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
                 SkyEye.PostClientStart(SkyEye.FetchFailGeneral, aggregateException);
                 ForceClose();
@@ -185,7 +185,7 @@ public partial class MainForm : Form
         {
             Log.Warning(ex, "Initializer failed");
             
-            MessageBox.Show("Không thể lấy danh sách tệp, vui lòng kiểm tra mạng rồi thử lại.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show(Localization.FetchFailed, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
             ForceClose();
             
@@ -194,7 +194,7 @@ public partial class MainForm : Form
 
         GoToState(InstallerState.Downloading);
         
-        RegHelper.SaveConfigKey("InstallDir", _installDir);
+        RegHelper.SaveConfigKey(Config.InstallDirKeyName, _installDir);
         
         // 开始安装
         try
@@ -207,7 +207,7 @@ public partial class MainForm : Form
         {
             Log.Warning(ex, "InstallFailed failed");
 
-            MessageBox.Show("Cài đặt thất bại, vui lòng kiểm tra mạng và dung lượng đĩa rồi thử lại.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show(Localization.InstallFailed, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             
             SkyEye.PostClientStart(SkyEye.InstallFailGeneral, ex);
             ForceClose();
@@ -227,7 +227,7 @@ public partial class MainForm : Form
         {
             Log.Information("Force failed test");
             
-            MessageBox.Show("Force failed test", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show("Force failed test", Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
             failedFiles = new[] { "test1", "test2" };
         }
@@ -310,7 +310,7 @@ public partial class MainForm : Form
         tsBtnClose.Enabled                      = false;
         picBtnStartOrPause.Enabled              = false;
         btnSelInstallDir.Enabled                = false;
-        tlbInstallState.Text                    = "Đang lấy danh sách tệp, vui lòng chờ...";
+        tlbInstallState.Text                    = Localization.FetchFileListTip;
         picBtnStartOrPause.BackgroundImage      = Properties.Resources.act_pausedownload_button_black;
     }
     
@@ -337,7 +337,7 @@ public partial class MainForm : Form
         tsBtnClose.Enabled                      = false;
         picBtnStartOrPause.Enabled              = false;
         btnSelInstallDir.Enabled                = false;
-        tlbInstallState.Text                    = "Đang lưu dữ liệu, chương trình sẽ thoát sau khi lưu xong, vui lòng chờ...";
+        tlbInstallState.Text                    = Localization.ExitingTip;
         _gameFileInstaller.Exit();
     }
     
@@ -353,8 +353,8 @@ public partial class MainForm : Form
         tlbInstallSpeed.Text                    = string.Empty;
         tlbInstallState.Text                    = string.Empty;
             
-        var gameExe                             = Path.Combine(_installDir, "MatOnline.exe");
-        ShortcutHelper.CreateShortcut(gameExe, "Mật Lệnh");
+        var gameExe                             = Path.Combine(_installDir, Localization.GameBinExe);
+        ShortcutHelper.CreateShortcut(gameExe, Localization.ShortcutName);
 
         try
         {
@@ -368,7 +368,7 @@ public partial class MainForm : Form
             SkyEye.PostClientStart(SkyEye.LaunchFailGeneral, ex);
         }
             
-        RegHelper.SaveConfigKey("InstallDir", string.Empty);
+        RegHelper.SaveConfigKey(Config.InstallDirKeyName, string.Empty);
 
         ForceClose();
     }
@@ -385,11 +385,11 @@ public partial class MainForm : Form
         });
         
         // Create Shortcut   
-        var gameExe = Path.Combine(_installDir, "MatOnline.exe");
-        ShortcutHelper.CreateShortcut(gameExe, "Mật Lệnh");
+        var gameExe = Path.Combine(_installDir, Localization.GameBinExe);
+        ShortcutHelper.CreateShortcut(gameExe, Localization.ShortcutName);
         
-        var gameRepairExe = Path.Combine(_installDir, "MATRepair.exe");
-        MessageBox.Show("Một số tệp cài đặt thất bại, sắp khởi chạy công cụ sửa chữa.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+        var gameRepairExe = Path.Combine(_installDir, Localization.GameRepairExe);
+        MessageBox.Show(Localization.NeedRepair, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         
         SkyEye.PostClientStart(SkyEye.StartRepair);
         try
@@ -404,7 +404,7 @@ public partial class MainForm : Form
             {
                 TryInvoke(() =>
                 {
-                    tlbInstallState.Text = "Đang thử khôi phục công cụ sửa chữa, vui lòng chờ...";
+                    tlbInstallState.Text = Localization.DownloadRepair;
                 });
                 
                 var downloadUrl = Config.GetRepairExeUrl();
@@ -412,7 +412,7 @@ public partial class MainForm : Form
         
                 using (var client = new HttpClient())
                 using (var response = (await client.GetAsync(downloadUrl)).EnsureSuccessStatusCode())
-                using (var fs = new FileStream(Path.Join(_installDir, "MATRepair.exe"), FileMode.Create))
+                using (var fs = new FileStream(Path.Join(_installDir, Localization.GameRepairExe), FileMode.Create))
                 {
                     await response.Content.CopyToAsync(fs);
 
@@ -428,7 +428,7 @@ public partial class MainForm : Form
                 Log.Error(ex2, "Failed to start repair");
                 
                 SkyEye.PostClientStart(SkyEye.RepairFailGeneral, ex2);
-                MessageBox.Show("Khởi chạy công cụ sửa chữa thất bại, vui lòng thử chạy MATRepair thủ công hoặc cài đặt lại.", "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show(Localization.RepairFailed, Localization.MsgBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 
                 Process.Start("explorer.exe", _installDir);
             }
@@ -557,7 +557,7 @@ public partial class MainForm : Form
             case InstallerState.Fetch:
                 break;
             case InstallerState.Downloading:
-                if (MessageBox.Show("Đang tải xuống, bạn có muốn tạm dừng và thoát không?", "Thông báo", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                if (MessageBox.Show(Localization.ExitWhenDownloading, Localization.MsgBoxTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                     GoToState(InstallerState.Exit);
                 break;
             case InstallerState.Paused:
