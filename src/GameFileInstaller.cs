@@ -121,8 +121,7 @@ public class GameFileInstaller
         await Parallel.ForEachAsync(_fileInfos, option,
             async (fileInfo, _) => { await fileInfo.InitDownloadPackage(_installDir); });
 
-        var thisTime = DateTime.Now;
-        var timeSpan = thisTime - startTime;
+        var timeSpan = DateTime.Now - startTime;
         Log.Information("Create packages down, took {Duration:F2} seconds", timeSpan.TotalSeconds);
 
         _canSaveState = true;
@@ -581,7 +580,7 @@ public class GameFileInstaller
         // alternate. For example, with sizes 5,4,3,2,1, mid=3, left=[5,4,3] and right=[1,2], which
         // gives 1,5,2,4,3.
         fileInfos.Sort((x, y) => -x.CompressSize.CompareTo(y.CompressSize));
-        var mid = (int)(fileInfos.Count / 2.0) + 1;
+        var mid = fileInfos.Count / 2 + 1;
 
         var left = fileInfos.Take(mid).ToArray();
         var right = fileInfos.Skip(mid).Reverse().ToArray();

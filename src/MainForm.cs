@@ -62,8 +62,7 @@ public partial class MainForm : Form
         _picProgressWidth       = picInstallProgress.Size.Width;
         picInstallProgress.Size = new Size(0, picInstallProgress.Size.Height);
         
-        var bitmap = BackgroundImage as Bitmap;
-        BackgroundImage         = PreprocessImageByAlpha(bitmap, TransparencyKey);
+        BackgroundImage         = PreprocessImageByAlpha(BackgroundImage as Bitmap, TransparencyKey);
 
         tlbVersion.Text         = GetVersionFromMetadata();
     }
