@@ -37,7 +37,7 @@ public static class Localization
     public const string DefaultInstallDirName = "MATOnline";
     public const string GameBinExe = "MatOnline.exe";
     /// <summary>
-    /// Must match the extra entry added in ParseFileList.
+    /// Also the name of the extra entry that ParseFileList adds.
     /// </summary>
     public const string GameRepairExe = "MATRepair.exe";
     public const string ShortcutName = "Mật Lệnh";
