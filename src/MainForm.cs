@@ -249,6 +249,8 @@ public partial class MainForm : Form
     private void GoToState(InstallerState newState)
     {
         Log.Information("Go to state {state}", newState);
+        // Set first: OnExit cancels the install, and the install thread then reads _state.
+        _state = newState;
 
         switch (newState)
         {
@@ -275,8 +277,6 @@ public partial class MainForm : Form
             default:
                 throw new ArgumentOutOfRangeException(nameof(newState), newState, null);
         }
-        
-        _state = newState;
     }
 
 
