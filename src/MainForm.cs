@@ -651,9 +651,9 @@ public partial class MainForm : Form
     {
         get
         {
-            const int WS_EX_COMPOSITED   = 0x02000000;
+            const int WS_EX_COMPOSITED  = 0x02000000;
             var cp                      = base.CreateParams;
-            cp.ExStyle                  |= WS_EX_COMPOSITED;  // Enable double buffering at form level
+            cp.ExStyle                  |= WS_EX_COMPOSITED; // Enable double buffering at form level
             return cp;
         }
     }
